@@ -53,6 +53,15 @@ public class Birthday2Archery : MonoBehaviour {
 		losePopup.OnSecondaryClicked += BeginGame;
 	}
 
+	// Past maxTime the game is lost.
+	void Update () {
+		if(!timerEnabled)return;
+		timeElapsed += Time.deltaTime;
+		if(timeElapsed > maxTime){
+			ShowEndScreen(false);
+		}
+	}
+
 	void ShowEndScreen(bool isWon){
 
 		timerEnabled = false;
@@ -75,7 +84,7 @@ public class Birthday2Archery : MonoBehaviour {
 		RollerScreen.gameObject.SetActive(true);
 	}
 
-	void Play(){
+	public void Play(){
 		PlayButton.SetActive(false);
 		explanationPopup.gameObject.SetActive(true);
 	}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// A popup with a main and a second button. Each button hides the popup and raises its event.
+/// </summary>
+public class Popup : MonoBehaviour {
+
+	public event Action OnClicked;
+	public event Action OnSecondaryClicked;
+
+	public void btnClick(){
+		gameObject.SetActive(false);
+		if(OnClicked != null) OnClicked();
+	}
+
+	public void btnSecondaryClick(){
+		gameObject.SetActive(false);
+		if(OnSecondaryClicked != null) OnSecondaryClicked();
+	}
+}

@@ -1,0 +1,17 @@
+// Stand-in for the SimpleJSON library: JSON.Parse(text)[key].Value, on System.Text.Json.
+using System.Text.Json.Nodes;
+
+namespace SimpleJSON;
+
+public class JSONNode(JsonNode node)
+{
+	public JSONNode this[string key] => new(node?[key]);
+
+	// A string's own text, other values as JSON, a missing key empty.
+	public string Value => node is JsonValue value && value.TryGetValue(out string text) ? text : node?.ToJsonString() ?? "";
+}
+
+public static class JSON
+{
+	public static JSONNode Parse(string text) => new(JsonNode.Parse(text));
+}

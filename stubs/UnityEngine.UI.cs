@@ -1,0 +1,27 @@
+// Stand-in for Unity's UI and scene loading: the members this project calls.
+namespace UnityEngine.UI
+{
+	public class Text : Component { public string text = ""; }
+	public class Slider : Component { public float value; }
+
+	public class InputField : Component
+	{
+		public Text textComponent;
+		string value = "";
+		public string text { get => value; set { this.value = value; if (textComponent != null) textComponent.text = value; } }
+	}
+}
+
+namespace UnityEngine.SceneManagement
+{
+	public static class SceneManager
+	{
+		// Loads at the start of the next frame: the host's builder for that name replaces the scene.
+		public static AsyncOperation LoadSceneAsync(string sceneName)
+		{
+			var operation = new AsyncOperation();
+			Engine.pending = (sceneName, operation);
+			return operation;
+		}
+	}
+}
