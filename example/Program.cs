@@ -1,5 +1,5 @@
-// The example plays Unity's part: it builds the scenes in code, as the scene files would have them, starts
-// the card server stand-in, takes the player's actions from standard input, runs frames and prints the screen.
+// The example plays Unity's part: it builds the scenes in code, as their scene files would, starts the card
+// server stand-in, takes the player's actions from standard input, runs frames and prints the screen.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -44,7 +44,6 @@ public static class Scenes
 		code.pnlStart = Make("pnlStart", canvas);
 		code.btnstart = (code.txtStart = Label("btnstart", code.pnlStart)).gameObject;
 		code.txtLoadingScene = Make("txtLoadingScene", code.pnlStart, active: false);
-		code.sldProgress = code.txtLoadingScene.AddComponent<Slider>();
 		code.pnlLoad = Make("pnlLoad", canvas);
 		code.objError = (code.txtError = Label("objError", canvas, false)).gameObject;
 	}
@@ -55,7 +54,7 @@ public static class Scenes
 		camera.AddComponent<Camera>();
 		Make("ScreenManager").AddComponent<ScreenManager>();
 
-		// Prefabs sit under an inactive holder, so they take no part until copied.
+		// Prefabs, inactive until copied.
 		GameObject prefabs = Make("Prefabs", active: false), arrow = Make("Arrow", prefabs), balloon = Make("Balloon", prefabs);
 		arrow.AddComponent<Rigidbody>();
 		arrow.AddComponent<SphereCollider>().radius = 0.1f;
@@ -77,14 +76,13 @@ public static class Scenes
 		(game.arrowPrefab, game.balloonPrefab, game.LetterBlockPrefab, game.Title, game.Letters) = (arrow, balloon, block, "HIEP HIEP", "HOERA");
 		(game.ArrowTimeInterval, game.BalloonTimeInterval, game.maxTime, game.speed, game.letterDistance) = (0.5f, 1.5f, 60, 30, 1);
 		game.PlayButton = Label("PlayButton", archery, true, "Play").gameObject;
-		game.explanationPopup = Popup("ExplanationPopup", archery, "Shoot the balloons to find the hidden word. [ok]");
-		game.winPopup = Popup("WinPopup", archery, "You found the word! [ok] on to the roller coaster");
-		game.losePopup = Popup("LosePopup", archery, "Time is up. [ok] on to the roller coaster, [retry] play again");
+		game.explanationPopup = Popup("ExplanationPopup", archery, "Shoot the balloons to find the word [ok]");
+		game.winPopup = Popup("WinPopup", archery, "You found it! [ok]");
+		game.losePopup = Popup("LosePopup", archery, "Time is up [ok] [retry]");
 		game.LetterBoard = Make("LetterBoard", archery, new(0, 3, 8), false);
 		game.arrowSpwanPoint = Make("ArrowSpawn", archery, new(0, 1.4f, 0.3f)).transform;
 		game.balloonSpwanPoint_1 = Make("BalloonSpawn1", archery, new(-3, 0, 12)).transform;
 		game.balloonSpwanPoint_2 = Make("BalloonSpawn2", archery, new(3, 0, 12)).transform;
-		game.exitLevel = Make("ExitLevel", archery).AddComponent<ExitLevel>();
 
 		GameObject roller = Make("Roller", active: false);
 		game.RollerScreen = roller.AddComponent<GameScreen>();
@@ -95,7 +93,7 @@ public static class Scenes
 	}
 
 	static Popup Popup(string name, GameObject parent, string text) => Label(name, parent, false, text).gameObject.AddComponent<Popup>();
-	public static Popup Showing() => Engine.objects.Select(o => o.GetComponent<Popup>()).FirstOrDefault(p => p?.gameObject.activeInHierarchy == true);
+	public static Popup Showing() => Engine.Live<Popup>().FirstOrDefault();
 }
 
 public static class Program
@@ -105,31 +103,27 @@ public static class Program
 		CardServer.Start(int.Parse(Environment.GetEnvironmentVariable("CARD_SERVER_PORT") ?? "8089"));
 		Scenes.Register();
 		Engine.LoadScene("VRCode");
-		for (string line = ""; line != null; line = Console.ReadLine())
+		for (string line = "wait 0"; line != null; line = Console.ReadLine())
 		{
-			string[] words = line.Trim().Split(' ', 2);
-			string arg = words.Length > 1 ? words[1] : "";
+			string[] words = line.Split(' ');
+			float Number(int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
 			VRCode code = Engine.Find<VRCode>();
 			Birthday2Archery game = Engine.Find<Birthday2Archery>();
 			try
 			{
 				Action act = words[0] switch {
-					"" => () => { }, "type" => () => code.onTextChanged(arg), "activate" => code.btnActiveClick, "start" => code.btnStartClick,
+					"type" => () => code.onTextChanged(line.Substring(5)), "activate" => code.btnActiveClick, "start" => code.btnStartClick,
 					"clear" => code.ClearData, "replay" => code.btnReplayClick, "back" => code.btnBackToVrCode, "play" => game.Play,
 					"ok" => Scenes.Showing().btnClick, "retry" => game.losePopup.btnSecondaryClick,
-					"look" => () => Camera.main.transform.LookAt(new Vector3(Number(arg, 0), Number(arg, 1), Number(arg, 2))),
-					"wait" => () => Engine.Run(Number(arg, 0)), _ => null };
-				if (act == null) { Console.WriteLine("unknown action: " + line); continue; }
+					"look" => () => Camera.main.transform.LookAt(new Vector3(Number(1), Number(2), Number(3))), "wait" => () => Engine.Run(Number(1)),
+					_ => throw new ArgumentException("unknown action") };
 				act();
 			}
-			catch (Exception e) { Console.WriteLine($"cannot {line} here: {e.GetBaseException().Message}"); continue; }
+			catch (Exception e) { Console.WriteLine($"cannot {line}: {e.GetBaseException().Message}"); continue; }
 			Engine.Frame();
-			// Each active object: its path, world position and the text it shows.
 			foreach (GameObject o in Engine.objects.Where(o => o.activeInHierarchy))
-				Console.WriteLine(FormattableString.Invariant($"{Engine.PathOf(o)} {o.transform.position} {o.GetComponent<Text>()?.text ?? o.GetComponent<TextMesh>()?.text}"));
+				Console.WriteLine($"{Engine.PathOf(o)} {o.transform.position} {o.GetComponent<Text>()?.text ?? o.GetComponent<TextMesh>()?.text}");
 			Console.WriteLine("--");
 		}
 	}
-
-	static float Number(string words, int i) => float.Parse(words.Split(' ')[i], CultureInfo.InvariantCulture);
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A rising balloon that carries one hidden letter. An arrow that hits it reveals that letter.
+/// Carries a hidden letter; a hit reveals it.
 /// </summary>
 public class LetterBalloon : MonoBehaviour {
 
@@ -13,7 +13,6 @@ public class LetterBalloon : MonoBehaviour {
 	}
 
 	void OnCollisionEnter(Collision collision) {
-		if(collision.gameObject.GetComponent<Arrow>() == null) return;
 		Birthday2Archery.Instance.AddLetter(slot);
 		Destroy(gameObject);
 	}

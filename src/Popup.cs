@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// A popup with a main and a second button. Each button hides the popup and raises its event.
+/// Each of its buttons hides the popup and raises its event.
 /// </summary>
 public class Popup : MonoBehaviour {
 

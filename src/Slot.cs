@@ -1,5 +1,5 @@
 /// <summary>
-/// One letter of the hidden word. Each letter is its own Slot, so equal letters are told apart.
+/// One letter of the hidden word, each its own Slot.
 /// </summary>
 public class Slot {
 

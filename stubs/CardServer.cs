@@ -1,6 +1,5 @@
-// Stand-in for the card server, which can't be had here: a small web server on a loopback port. A POST is
-// answered from the cards and refusals in cards.json; a GET gets a page that passes the app's connection
-// check, for runs whose HTTP proxy setting points here.
+// Stand-in for the card server, which can't be had here: a web server on a loopback port. A POST is answered
+// from cards.json; a GET gets a page that passes the connection check, for runs whose HTTP proxy points here.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,13 +12,13 @@ public static class CardServer
 {
 	static readonly JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "cards.json")));
 
-	// Serves until the process ends; port 0 takes a free one. Returns the address.
+	// Port 0 takes a free one. Returns the address.
 	public static string Start(int port)
 	{
 		WebApplicationBuilder builder = WebApplication.CreateBuilder();
 		builder.Logging.ClearProviders();
 		WebApplication app = builder.Build();
-		app.MapGet("{**path}", () => Results.Content("<html itemscope itemtype=\"http://schema.org/WebPage\">card server</html>", "text/html"));
+		app.MapGet("{**path}", () => "<html itemscope itemtype=\"http://schema.org/WebPage\">card server</html>");
 		app.MapPost("{**path}", (HttpRequest request) => Answer(request.Form["vrcard_id"], request.Form["lang"]));
 		app.Urls.Add("http://127.0.0.1:" + port);
 		app.StartAsync().Wait();

@@ -17,11 +17,6 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		// Loads at the start of the next frame: the host's builder for that name replaces the scene.
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			var operation = new AsyncOperation();
-			Engine.pending = (sceneName, operation);
-			return operation;
-		}
+		public static AsyncOperation LoadSceneAsync(string sceneName) => Engine.pending = new AsyncOperation { scene = sceneName };
 	}
 }

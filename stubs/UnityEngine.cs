@@ -33,7 +33,16 @@ public class GameObject : Object
 	public GameObject(string name) { this.name = name; transform = AddComponent<Transform>(); Engine.objects.Add(this); }
 	public bool activeInHierarchy => activeSelf && transform.parent?.gameObject.activeInHierarchy != false;
 	public void SetActive(bool value) { bool was = activeInHierarchy; activeSelf = value; if (!was) Engine.Wake(this); }
-	public T AddComponent<T>() where T : Component, new() { T c = new() { gameObject = this }; components.Add(c); return c; }
+	public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+	public Component AddComponent(Type type)
+	{
+		var component = (Component)Activator.CreateInstance(type);
+		component.gameObject = this;
+		components.Add(component);
+		return component;
+	}
+
 	public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 	public T GetComponentInChildren<T>() => Engine.Tree(this).SelectMany(o => o.components).OfType<T>().FirstOrDefault();
 }
@@ -56,7 +65,7 @@ public class MonoBehaviour : Component
 		GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, args);
 }
 
-// Scale shows in lossyScale only; positions compose with the parents' positions and rotations.
+// Scale shows in lossyScale only.
 public class Transform : Component, IEnumerable
 {
 	public Vector3 localPosition, localScale = new(1, 1, 1);
@@ -87,23 +96,18 @@ public class Transform : Component, IEnumerable
 
 public class Rigidbody : Component { public Vector3 velocity; public bool isKinematic, useGravity = true; }
 public class SphereCollider : Component { public float radius = 0.5f; }
-public class Collision { public GameObject gameObject; }
+public class Collision { }
 public class Renderer : Component { public bool enabled = true; public bool isVisible => enabled && gameObject.activeInHierarchy; }
 public class TextMesh : Component { public string text = ""; public int fontSize; public float characterSize = 1; }
 public class TextAsset : Object { public string text; }
 public record WaitForSeconds(float seconds) { internal float left = seconds; }
 public class RequireComponent(Type type) : Attribute;
-public class AsyncOperation { public bool allowSceneActivation = true, isDone; }
+public class AsyncOperation { public bool allowSceneActivation = true, isDone; internal string scene; }
 public static class Time { public static float deltaTime, time; }
 public static class Screen { public static int height = 1080; }
 public enum SystemLanguage { Dutch, English, German, Unknown }
 
-public class Camera : Component
-{
-	public bool orthographic;
-	public float orthographicSize = 5, fieldOfView = 60;
-	public static Camera main => Engine.Live<Camera>().FirstOrDefault();
-}
+public class Camera : Component { public bool orthographic; public float orthographicSize = 5, fieldOfView = 60; public static Camera main => Engine.Live<Camera>().FirstOrDefault(); }
 
 public static class Mathf
 {
@@ -167,20 +171,19 @@ public record struct Quaternion(float x, float y, float z, float w)
 
 public static class Application
 {
-	// A setting: tests point it at a temporary folder.
+	// A setting, for tests.
 	public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "vrcard");
 	public static SystemLanguage systemLanguage =>
 		Enum.TryParse(new CultureInfo(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName).EnglishName, out SystemLanguage l) ? l : SystemLanguage.Unknown;
 }
 
-// Reads the file of that name in the Resources folder beside the build.
 public static class Resources
 {
 	public static Object Load(string path) =>
 		Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), path + ".*").Select(f => new TextAsset { text = File.ReadAllText(f) }).FirstOrDefault();
 }
 
-// A file a key under persistentDataPath, so they outlive a restart.
+// A file a key under persistentDataPath.
 public static class PlayerPrefs
 {
 	static string Folder => Path.Combine(Application.persistentDataPath, "PlayerPrefs");
@@ -195,19 +198,14 @@ public class WWWForm
 	public void AddField(string fieldName, string value) => fields[fieldName] = value;
 }
 
-// Posts the form at once, through the machine's HTTP proxy setting.
+// Posts at once, through the HTTP proxy setting.
 public class WWW
 {
 	public string text = "", error;
 
 	public WWW(string url, WWWForm form)
 	{
-		try
-		{
-			HttpResponseMessage response = new HttpClient().PostAsync(url, new FormUrlEncodedContent(form.fields)).Result;
-			text = response.Content.ReadAsStringAsync().Result;
-			if (!response.IsSuccessStatusCode) error = response.ReasonPhrase;
-		}
+		try { text = new HttpClient().PostAsync(url, new FormUrlEncodedContent(form.fields)).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result; }
 		catch (Exception e) { error = e.GetBaseException().Message; }
 	}
 }
@@ -219,7 +217,7 @@ public static class Engine
 	internal static readonly List<GameObject> doomed = new();
 	internal static readonly List<(MonoBehaviour owner, IEnumerator steps)> routines = new();
 	internal static readonly List<(MonoBehaviour owner, string method, float time)> invokes = new();
-	internal static (string name, AsyncOperation operation) pending;
+	internal static AsyncOperation pending;
 	static readonly Dictionary<string, Action> scenes = new();
 	static readonly HashSet<(SphereCollider, SphereCollider)> touching = new();
 	static bool building;
@@ -245,10 +243,10 @@ public static class Engine
 	public static void Frame()
 	{
 		(Time.deltaTime, Time.time) = (step, Time.time + step);
-		if (pending.operation?.allowSceneActivation == true)
+		if (pending?.allowSceneActivation == true)
 		{
-			LoadScene(pending.name);
-			(pending.operation.isDone, pending) = (true, default);
+			LoadScene(pending.scene);
+			(pending.isDone, pending) = (true, null);
 		}
 		foreach (MonoBehaviour b in Live<MonoBehaviour>())
 		{
@@ -264,8 +262,8 @@ public static class Engine
 		foreach (SphereCollider a in colliders)
 			foreach (SphereCollider b in colliders.SkipWhile(c => c != a).Skip(1))
 				if (Vector3.Distance(a.transform.position, b.transform.position) >= a.radius + b.radius) touching.Remove((a, b));
-				else if (touching.Add((a, b))) { Collide(a.gameObject, b.gameObject); Collide(b.gameObject, a.gameObject); }
-		// A coroutine stops with its object; it waits out WaitForSeconds in game time and an AsyncOperation until done.
+				else if (touching.Add((a, b))) { Collide(a.gameObject); Collide(b.gameObject); }
+		// Coroutines stop with their object.
 		foreach (var r in routines.ToList())
 			if (r.owner.gameObject.destroyed || !r.owner.gameObject.activeInHierarchy || !(r.steps.Current is AsyncOperation { isDone: false }
 				|| r.steps.Current is WaitForSeconds w && (w.left -= step) > 0 || r.steps.MoveNext())) routines.Remove(r);
@@ -274,8 +272,7 @@ public static class Engine
 		Sweep();
 	}
 
-	static void Collide(GameObject self, GameObject other) =>
-		self.components.OfType<MonoBehaviour>().ToList().ForEach(b => b.Send("OnCollisionEnter", new Collision { gameObject = other }));
+	static void Collide(GameObject self) => self.components.OfType<MonoBehaviour>().ToList().ForEach(b => b.Send("OnCollisionEnter", new Collision()));
 
 	static void Sweep()
 	{
@@ -300,12 +297,12 @@ public static class Engine
 		return o;
 	}
 
-	// Copies the hierarchy with its components; references inside it point at the copy's own parts.
+	// References inside the copy point at its own parts.
 	internal static GameObject Copy(GameObject original)
 	{
 		var map = new Dictionary<Object, Object>();
 		GameObject copy = Clone(original, map);
-		foreach (var (from, to) in map.Where(p => p.Key is Component and not Transform))
+		foreach (var (from, to) in map.Where(p => p.Key is Component))
 			foreach (FieldInfo field in from.GetType().GetFields())
 				field.SetValue(to, field.GetValue(from) is Object o && map.TryGetValue(o, out Object own) ? own : field.GetValue(from));
 		return copy;
@@ -314,16 +311,9 @@ public static class Engine
 	static GameObject Clone(GameObject original, Dictionary<Object, Object> map)
 	{
 		var copy = new GameObject(original.name) { activeSelf = original.activeSelf };
-		Transform from = original.transform, to = copy.transform;
-		(to.localPosition, to.localRotation, to.localScale, map[original], map[from]) = (from.localPosition, from.localRotation, from.localScale, copy, to);
-		foreach (Component c in original.components.Where(c => c is not Transform))
-		{
-			var own = (Component)Activator.CreateInstance(c.GetType());
-			own.gameObject = copy;
-			copy.components.Add(own);
-			map[c] = own;
-		}
-		foreach (Transform child in from) Clone(child.gameObject, map).transform.SetParent(to, false);
+		(map[original], map[original.transform]) = (copy, copy.transform);
+		foreach (Component c in original.components.Skip(1)) map[c] = copy.AddComponent(c.GetType());
+		foreach (Transform child in original.transform) Clone(child.gameObject, map).transform.SetParent(copy.transform, false);
 		return copy;
 	}
 }
