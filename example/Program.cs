@@ -1,5 +1,4 @@
-// The example plays Unity's part: it builds the scenes in code, as their scene files would, starts the card
-// server stand-in, takes the player's actions from standard input, runs frames and prints the screen.
+// Plays Unity's part: builds the scenes, takes the player's actions, runs frames and prints the screen.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -54,7 +53,6 @@ public static class Scenes
 		camera.AddComponent<Camera>();
 		Make("ScreenManager").AddComponent<ScreenManager>();
 
-		// Prefabs, inactive until copied.
 		GameObject prefabs = Make("Prefabs", active: false), arrow = Make("Arrow", prefabs), balloon = Make("Balloon", prefabs);
 		arrow.AddComponent<Rigidbody>();
 		arrow.AddComponent<SphereCollider>().radius = 0.1f;
@@ -74,10 +72,10 @@ public static class Scenes
 		var game = archery.AddComponent<Birthday2Archery>();
 		game.ArcheryScreen = archery.AddComponent<GameScreen>();
 		(game.arrowPrefab, game.balloonPrefab, game.LetterBlockPrefab, game.Title, game.Letters) = (arrow, balloon, block, "HIEP HIEP", "HOERA");
-		(game.ArrowTimeInterval, game.BalloonTimeInterval, game.maxTime, game.speed, game.letterDistance) = (0.5f, 1.5f, 60, 30, 1);
+		(game.ArrowTimeInterval, game.BalloonTimeInterval, game.maxTime, game.speed) = (0.5f, 1.5f, 60, 30);
 		game.PlayButton = Label("PlayButton", archery, true, "Play").gameObject;
-		game.explanationPopup = Popup("ExplanationPopup", archery, "Shoot the balloons to find the word [ok]");
-		game.winPopup = Popup("WinPopup", archery, "You found it! [ok]");
+		game.explanationPopup = Popup("ExplanationPopup", archery, "Shoot the balloons [ok]");
+		game.winPopup = Popup("WinPopup", archery, "You won [ok]");
 		game.losePopup = Popup("LosePopup", archery, "Time is up [ok] [retry]");
 		game.LetterBoard = Make("LetterBoard", archery, new(0, 3, 8), false);
 		game.arrowSpwanPoint = Make("ArrowSpawn", archery, new(0, 1.4f, 0.3f)).transform;
@@ -88,7 +86,7 @@ public static class Scenes
 		game.RollerScreen = roller.AddComponent<GameScreen>();
 		var ride = roller.AddComponent<StartRoller>();
 		ride.MainCam = camera.transform;
-		ride.CartCamHolder = Make("CartCamHolder", Make("Cart", roller, new(0, 0, 20)), new(0, 1.2f, 0)).transform;
+		ride.CartCamHolder = Make("CartCamHolder", roller, new(0, 1.2f, 20)).transform;
 		ride.RollerCoasterTrack = Make("RollerCoasterTrack", roller, active: false);
 	}
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Marks the exit of a level.
-/// </summary>
+// Marks the exit of a level.
 public class ExitLevel : MonoBehaviour {
 }

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Marks the root of one screen of the game.
-/// </summary>
+// Marks the root of a screen.
 public class GameScreen : MonoBehaviour {
 }

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/// <summary>
-/// Carries a hidden letter; a hit reveals it.
-/// </summary>
+// Carries a hidden letter; a hit reveals it.
 public class LetterBalloon : MonoBehaviour {
 
 	Slot slot;

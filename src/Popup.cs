@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 
-/// <summary>
-/// Each of its buttons hides the popup and raises its event.
-/// </summary>
+// Each of its buttons hides the popup and raises its event.
 public class Popup : MonoBehaviour {
 
 	public event Action OnClicked;

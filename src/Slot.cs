@@ -1,6 +1,4 @@
-/// <summary>
-/// One letter of the hidden word, each its own Slot.
-/// </summary>
+// One letter of the hidden word, each its own Slot.
 public class Slot {
 
 	public char letter;

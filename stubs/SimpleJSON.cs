@@ -7,7 +7,6 @@ public class JSONNode(JsonNode node)
 {
 	public JSONNode this[string key] => new(node?[key]);
 
-	// A string's own text, other values as JSON, a missing key empty.
 	public string Value => node is JsonValue value && value.TryGetValue(out string text) ? text : node?.ToJsonString() ?? "";
 }
 

@@ -2,7 +2,7 @@
 namespace UnityEngine.UI
 {
 	public class Text : Component { public string text = ""; }
-	public class Slider : Component { public float value; }
+	public class Slider : Component { }
 
 	public class InputField : Component
 	{
@@ -16,7 +16,7 @@ namespace UnityEngine.SceneManagement
 {
 	public static class SceneManager
 	{
-		// Loads at the start of the next frame: the host's builder for that name replaces the scene.
+		// Loads at the next frame.
 		public static AsyncOperation LoadSceneAsync(string sceneName) => Engine.pending = new AsyncOperation { scene = sceneName };
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine, which can't be had here: the members this project calls, and the frame
-// loop, messages, coroutines, scene loading and sphere physics its jobs rest on. Engine is the host's side.
+// Stand-in for the Unity engine: the members this project calls and the behaviour its jobs rest on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,13 +58,13 @@ public class MonoBehaviour : Component
 {
 	internal bool awoken, started;
 	public static void print(object message) => Console.WriteLine(message);
-	public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
+	public void Invoke(string methodName, float time) => StartCoroutine(Later(methodName, time));
 	public void StartCoroutine(IEnumerator routine) { if (routine.MoveNext()) Engine.routines.Add((this, routine)); }
+	IEnumerator Later(string methodName, float time) { yield return new WaitForSeconds(time); Send(methodName); }
 	internal void Send(string message, params object[] args) =>
 		GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, args);
 }
 
-// Scale shows in lossyScale only.
 public class Transform : Component, IEnumerable
 {
 	public Vector3 localPosition, localScale = new(1, 1, 1);
@@ -103,7 +102,7 @@ public class TextAsset : Object { public string text; }
 public record WaitForSeconds(float seconds) { internal float left = seconds; }
 public class RequireComponent(Type type) : Attribute;
 public class AsyncOperation { public bool allowSceneActivation = true, isDone; internal string scene; }
-public static class Time { public static float deltaTime, time; }
+public static class Time { public static float deltaTime; }
 public static class Screen { public static int height = 1080; }
 public enum SystemLanguage { Dutch, English, German, Unknown }
 
@@ -164,14 +163,12 @@ public record struct Quaternion(float x, float y, float z, float w)
 		return new(x * sin, y * sin, z * sin, MathF.Cos(half));
 	}
 
-	// Z first, then X, then Y, as in Unity.
 	public static Quaternion Euler(float x, float y, float z) => Axis(y, 0, 1, 0) * Axis(x, 1, 0, 0) * Axis(z, 0, 0, 1);
 	public static Quaternion LookRotation(Vector3 f) => Euler(-MathF.Asin(f.normalized.y) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
 }
 
 public static class Application
 {
-	// A setting, for tests.
 	public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "vrcard");
 	public static SystemLanguage systemLanguage =>
 		Enum.TryParse(new CultureInfo(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName).EnglishName, out SystemLanguage l) ? l : SystemLanguage.Unknown;
@@ -183,7 +180,6 @@ public static class Resources
 		Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), path + ".*").Select(f => new TextAsset { text = File.ReadAllText(f) }).FirstOrDefault();
 }
 
-// A file a key under persistentDataPath.
 public static class PlayerPrefs
 {
 	static string Folder => Path.Combine(Application.persistentDataPath, "PlayerPrefs");
@@ -198,7 +194,6 @@ public class WWWForm
 	public void AddField(string fieldName, string value) => fields[fieldName] = value;
 }
 
-// Posts at once, through the HTTP proxy setting.
 public class WWW
 {
 	public string text = "", error;
@@ -210,13 +205,13 @@ public class WWW
 	}
 }
 
+// The host's side.
 public static class Engine
 {
 	public const float step = 0.02f;
 	public static readonly List<GameObject> objects = new();
 	internal static readonly List<GameObject> doomed = new();
 	internal static readonly List<(MonoBehaviour owner, IEnumerator steps)> routines = new();
-	internal static readonly List<(MonoBehaviour owner, string method, float time)> invokes = new();
 	internal static AsyncOperation pending;
 	static readonly Dictionary<string, Action> scenes = new();
 	static readonly HashSet<(SphereCollider, SphereCollider)> touching = new();
@@ -229,7 +224,7 @@ public static class Engine
 	public static string PathOf(GameObject o) => (o.transform.parent == null ? "" : PathOf(o.transform.parent.gameObject) + "/") + o.name;
 	internal static IEnumerable<GameObject> Tree(GameObject o) => o.transform.children.SelectMany(c => Tree(c.gameObject)).Prepend(o);
 
-	// Replaces every object with the scene's; they wake once the builder has set their fields.
+	// Objects a builder makes wake once it has set their fields.
 	public static void LoadScene(string name)
 	{
 		doomed.AddRange(objects);
@@ -242,7 +237,7 @@ public static class Engine
 
 	public static void Frame()
 	{
-		(Time.deltaTime, Time.time) = (step, Time.time + step);
+		Time.deltaTime = step;
 		if (pending?.allowSceneActivation == true)
 		{
 			LoadScene(pending.scene);
@@ -263,12 +258,9 @@ public static class Engine
 			foreach (SphereCollider b in colliders.SkipWhile(c => c != a).Skip(1))
 				if (Vector3.Distance(a.transform.position, b.transform.position) >= a.radius + b.radius) touching.Remove((a, b));
 				else if (touching.Add((a, b))) { Collide(a.gameObject); Collide(b.gameObject); }
-		// Coroutines stop with their object.
 		foreach (var r in routines.ToList())
 			if (r.owner.gameObject.destroyed || !r.owner.gameObject.activeInHierarchy || !(r.steps.Current is AsyncOperation { isDone: false }
 				|| r.steps.Current is WaitForSeconds w && (w.left -= step) > 0 || r.steps.MoveNext())) routines.Remove(r);
-		foreach (var i in invokes.Where(i => i.time <= Time.time).ToList())
-			if (invokes.Remove(i) && !i.owner.gameObject.destroyed) i.owner.Send(i.method);
 		Sweep();
 	}
 
@@ -297,7 +289,6 @@ public static class Engine
 		return o;
 	}
 
-	// References inside the copy point at its own parts.
 	internal static GameObject Copy(GameObject original)
 	{
 		var map = new Dictionary<Object, Object>();

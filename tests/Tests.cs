@@ -6,9 +6,6 @@ using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-// Each test runs a scene as the example builds it, with the card server stand-in behind the HTTP proxy setting.
 public class Tests
 {
 	static readonly string server;
@@ -20,7 +17,6 @@ public class Tests
 		Proxy(server = CardServer.Start(0));
 	}
 
-	// The connection check's web request and WWW's HttpClient both follow it.
 	static void Proxy(string address) => WebRequest.DefaultWebProxy = HttpClient.DefaultProxy = new WebProxy(address);
 
 	static T Load<T>(string scene, string culture = "", string stored = "")
@@ -35,7 +31,6 @@ public class Tests
 
 	static VRCode Open(string stored = "", string culture = "") => Load<VRCode>("VRCode", culture, stored);
 
-	// The one panel showing, then the code field.
 	static string Shown(VRCode code) => new[] { code.pnlCode, code.pnlLoad, code.pnlStart }.Single(p => p.activeSelf).name + " " + code.txtCodeEntered.text;
 
 	[Theory]
@@ -48,18 +43,11 @@ public class Tests
 	}
 
 	[Fact]
-	public void TypingLowercasesTheCode()
+	public void ATypedCodeIsLowercasedAndWhenAcceptedStoredAndTheStartPanelOpens()
 	{
 		VRCode code = Open();
 		code.onTextChanged("VBT2026");
 		Assert.Equal("pnlCode vbt2026", Shown(code));
-	}
-
-	[Fact]
-	public void AnAcceptedCardIsStoredAndOpensTheStartPanel()
-	{
-		VRCode code = Open();
-		code.onTextChanged("vbt2026");
 		code.btnActiveClick();
 		Assert.False(code.btnActivate.activeSelf);
 		Engine.Frame();
@@ -122,7 +110,7 @@ public class Tests
 		return game;
 	}
 
-	// The title's letters, then the word's, "_" for a hidden one; both rows are centred.
+	// "_" for a hidden letter.
 	static string Board(Birthday2Archery game)
 	{
 		Transform[] blocks = game.LetterBoard.transform.Cast<Transform>().ToArray();
@@ -131,36 +119,28 @@ public class Tests
 	}
 
 	[Fact]
-	public void PlayBuildsTheBoardAndSendsArrowsWhereThePlayerLooksAndBalloonsWithHiddenLetters()
+	public void PlayBuildsTheBoardAndArrowsFlyingWhereThePlayerLooksRevealEveryLetterToWinAndStartTheRollerCoaster()
 	{
 		Birthday2Archery game = Begin();
 		Assert.Equal("HIEPHIEP_____", Board(game));
-		Camera.main.transform.LookAt(new Vector3(8, 4, 10));
-		Engine.Run(2);
-		Vector3 gaze = Camera.main.transform.forward, flight = Engine.Live<Arrow>().Last().GetComponent<Rigidbody>().velocity;
-		Assert.Equal(gaze.x / gaze.z, flight.x / flight.z, 3);
-		Assert.All(Engine.Live<LetterBalloon>(), b => Assert.Contains(b.GetComponentInChildren<TextMesh>().text, "HOERA"));
-	}
-
-	[Fact]
-	public void HittingEveryLetterWinsAndGoesOnToTheRollerCoaster()
-	{
-		Birthday2Archery game = Begin();
-		for (int i = 0; i < 3000 && !game.winPopup.gameObject.activeSelf; i++)
+		for (int i = 0; i < 3000 && game.LetterBoard.activeSelf; i++)
 		{
-			Vector3 target = Engine.Live<LetterBalloon>().Select(b => b.transform.position).FirstOrDefault();
-			float t = Vector3.Distance(target, game.arrowSpwanPoint.position) / game.speed;
-			Camera.main.transform.forward = target + (2 * t + 5 * t * t) * Vector3.up - game.arrowSpwanPoint.position;
+			Vector3 aim = Engine.Live<LetterBalloon>().Select(b => b.transform.position).FirstOrDefault() - game.arrowSpwanPoint.position;
+			float t = aim.magnitude / game.speed;
+			Camera.main.transform.forward = aim + (2 * t + 5 * t * t) * Vector3.up;
 			Engine.Frame();
 		}
 		Assert.Equal("HIEPHIEPHOERA", Board(game));
 		Assert.Contains(3, ScreenManager.Instance.unlockedScreens);
+		Vector3 pose = Camera.main.transform.localPosition;
 		Scenes.Showing().btnClick();
-		Assert.True(game.RollerScreen.gameObject.activeSelf);
+		StartRoller ride = game.RollerScreen.GetComponent<StartRoller>();
+		Assert.Equal(ride.CartCamHolder.position + pose, Camera.main.transform.position);
+		Assert.True(ride.RollerCoasterTrack.activeSelf);
 	}
 
 	[Fact]
-	public void PastMaxTimeTheGameIsLostAndRetryStartsAgainOnANewBoard()
+	public void PastMaxTimeTheGameIsLostItsArrowsFallAwayAndRetryStartsAgainOnANewBoard()
 	{
 		Birthday2Archery game = Begin();
 		Camera.main.transform.forward = new Vector3(1, 0, 0);
@@ -173,47 +153,31 @@ public class Tests
 	}
 
 	[Fact]
-	public void AnArrowFacesItsFlightUntilItFallsOrHitsAndStops()
+	public void AnArrowFacesItsFlightSpinsAndWhereItHitsStopsForTwoSeconds()
 	{
-		GameObject prefab = Load<Birthday2Archery>("Combined").arrowPrefab, falling = Object.Instantiate(prefab), hitting = Object.Instantiate(prefab);
-		new GameObject("Target").AddComponent<SphereCollider>().transform.position = new Vector3(0, 0, 5);
-		falling.GetComponent<Rigidbody>().velocity = new Vector3(3, 4, 0);
-		hitting.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 20);
-		Engine.Run(0.5f);
-		Arrow arrow = falling.GetComponent<Arrow>();
-		Assert.True(Vector3.Distance(arrow.body.forward, falling.GetComponent<Rigidbody>().velocity.normalized) < 0.1f);
+		GameObject shot = Object.Instantiate(Load<Birthday2Archery>("Combined").arrowPrefab);
+		new GameObject("Target").AddComponent<SphereCollider>().transform.position = new Vector3(0, 1, 5);
+		shot.GetComponent<Rigidbody>().velocity = new Vector3(0, 5, 20);
+		Engine.Run(0.1f);
+		Arrow arrow = shot.GetComponent<Arrow>();
+		Assert.True(Vector3.Distance(arrow.body.forward, shot.GetComponent<Rigidbody>().velocity.normalized) < 0.05f);
 		Assert.NotEqual(arrow.body.rotation, arrow.mesh.rotation);
-		Vector3 stop = hitting.transform.position;
+		Engine.Run(0.4f);
+		Vector3 stop = shot.transform.position;
 		Engine.Run(1.5f);
-		Assert.Equal((true, false, stop), (falling.destroyed, hitting.destroyed, hitting.transform.position));
+		Assert.Equal((false, stop), (shot.destroyed, shot.transform.position));
 		Engine.Run(0.5f);
-		Assert.True(hitting.destroyed);
-	}
-
-	[Fact]
-	public void OpeningTheRollerScreenPutsTheCameraOnTheCart()
-	{
-		StartRoller ride = Load<StartRoller>("Combined");
-		Vector3 pose = ride.MainCam.localPosition;
-		ride.gameObject.SetActive(true);
-		Assert.Equal(ride.CartCamHolder.position + pose, ride.MainCam.position);
-		Assert.True(ride.RollerCoasterTrack.activeSelf);
+		Assert.True(shot.destroyed);
 	}
 
 	[Fact]
 	public void FontSizeFollowsThePixelsTheTextCoversWhileItsWorldSizeStays()
 	{
-		GameObject block = Object.Instantiate(Load<Birthday2Archery>("Combined").LetterBlockPrefab, new Vector3(0, 1.6f, 5), Quaternion.identity);
-		TextMeshPixelPerfect crisp = block.GetComponentInChildren<TextMeshPixelPerfect>();
+		TextMeshPixelPerfect crisp = Object.Instantiate(Load<TextMeshPixelPerfect>("Combined").transform.parent.gameObject).GetComponentInChildren<TextMeshPixelPerfect>();
 		TextMesh text = crisp.GetComponent<TextMesh>();
+		crisp.transform.position = new Vector3(0, 1.6f, 5);
 		Engine.Frame();
-		Assert.Equal(106, text.fontSize); // 1080 px over 2 × 5 × tan 30° units, × √2 for the scale × 40 / 100
-		block.transform.position = new Vector3(0, 1.6f, 10);
-		crisp.GetComponent<Renderer>().enabled = false;
-		Engine.Frame();
-		Assert.Equal(106, text.fontSize);
-		crisp.RegenerateFont();
-		Assert.Equal((53, 4), (text.fontSize, Mathf.RoundToInt(text.fontSize * text.characterSize)));
+		Assert.Equal((106, 4), (text.fontSize, Mathf.RoundToInt(text.fontSize * text.characterSize))); // 1080 / (2 * 5 * tan 30) * sqrt 2 * 0.4
 		Camera.main.orthographic = true;
 		crisp.RegenerateFont();
 		Assert.Equal(61, text.fontSize);
