@@ -96,7 +96,7 @@ public class Transform : Component, IEnumerable
 public class Rigidbody : Component { public Vector3 velocity; public bool isKinematic, useGravity = true; }
 public class SphereCollider : Component { public float radius = 0.5f; }
 public class Collision { }
-public class Renderer : Component { public bool enabled = true; public bool isVisible => enabled && gameObject.activeInHierarchy; }
+public class Renderer : Component { public bool isVisible => gameObject.activeInHierarchy; }
 public class TextMesh : Component { public string text = ""; public int fontSize; public float characterSize = 1; }
 public class TextAsset : Object { public string text; }
 public record WaitForSeconds(float seconds) { internal float left = seconds; }
@@ -294,7 +294,7 @@ public static class Engine
 		var map = new Dictionary<Object, Object>();
 		GameObject copy = Clone(original, map);
 		foreach (var (from, to) in map.Where(p => p.Key is Component))
-			foreach (FieldInfo field in from.GetType().GetFields())
+			foreach (FieldInfo field in from.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 				field.SetValue(to, field.GetValue(from) is Object o && map.TryGetValue(o, out Object own) ? own : field.GetValue(from));
 		return copy;
 	}
