@@ -227,7 +227,7 @@ public static class Engine
 	// Objects a builder makes wake once it has set their fields.
 	public static void LoadScene(string name)
 	{
-		doomed.AddRange(objects);
+		doomed.AddRange(objects.Where(o => o.transform.parent == null));
 		Sweep();
 		building = true;
 		scenes[name]();
