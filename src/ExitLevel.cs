@@ -1,5 +1,4 @@
 using UnityEngine;
 
-// Marks the exit of a level.
 public class ExitLevel : MonoBehaviour {
 }
