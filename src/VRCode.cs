@@ -147,6 +147,8 @@ public class VRCode : MonoBehaviour {
 		yield return w;
 		if (!string.IsNullOrEmpty(w.error)) {
 			print(w.error);
+			objtxtLoad.SetActive(false);
+			btnActivate.SetActive(true);
 		}
 		else {
 		 ParseJsonData(w.text);

@@ -60,6 +60,11 @@ public class Tests
 	{
 		VRCode code = Open("", "de-DE");
 		code.onTextChanged("vbt0000");
+		HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+		code.btnActiveClick();
+		Proxy(server);
+		Engine.Frame();
+		Assert.True(code.btnActivate.activeSelf);
 		code.btnActiveClick();
 		Engine.Frame();
 		Assert.Equal("Dieser Kartencode ist nicht bekannt.", code.txtError.text);
