@@ -128,7 +128,7 @@ public class VRCode : MonoBehaviour {
 			objError.SetActive(true);
 			txtError.text = errorInvalidCode;
 		}else {
-			// Hiding the button blocks a second submit. A rejection shows it again.
+			// Hiding the button blocks a second submit. A failure shows it again.
 			btnActivate.SetActive(false);
 			objtxtLoad.SetActive(true);
 			StartCoroutine(checkCode());
