@@ -37,8 +37,6 @@ public class VRCode : MonoBehaviour {
 	string phoneLanguage = string.Empty;
 	XmlNode rootNode;
     private AsyncOperation async;
-    static Dictionary<string, int> dd;
-    static Dictionary<string, int> df;
 
     void Start()
     {
