@@ -124,11 +124,11 @@ public class Birthday2Archery : MonoBehaviour {
 		}
 		for(int i = 0; i< titleChars.Length; i++){
 			if(titleChars[i] != ' '){
-				GameObject letterBlock = GameObject.Instantiate(LetterBlockPrefab) as GameObject;
+				GameObject letterBlock = GameObject.Instantiate(LetterBlockPrefab);
 				letterBlock.transform.parent = this.LetterBoard.transform;
 				// Blocks are centred on the board. With 5 characters and letterDistance 1, i=0
 				// sits at x=-2 and i=4 at x=2. Spaces still take a position.
-				letterBlock.transform.localPosition = new Vector3(letterDistance*((float)i-((float)titleChars.Length-1)*0.5f), 2, 0);
+				letterBlock.transform.localPosition = new Vector3(letterDistance*(i-(titleChars.Length-1)*0.5f), 2, 0);
 
 				TextMesh blockText = letterBlock.GetComponentInChildren<TextMesh>();
 				blockText.text = titleChars[i].ToString();
@@ -136,9 +136,9 @@ public class Birthday2Archery : MonoBehaviour {
 		}
 		for(int i = 0; i< letters.Length; i++){
 			if(letters[i] != ' '){
-				GameObject letterBlock = GameObject.Instantiate(LetterBlockPrefab) as GameObject;
+				GameObject letterBlock = GameObject.Instantiate(LetterBlockPrefab);
 				letterBlock.transform.parent = this.LetterBoard.transform;
-				letterBlock.transform.localPosition = new Vector3(letterDistance*((float)i-((float)letters.Length-1)*0.5f), 0, 0);
+				letterBlock.transform.localPosition = new Vector3(letterDistance*(i-(letters.Length-1)*0.5f), 0, 0);
 
 				TextMesh blockText = letterBlock.GetComponentInChildren<TextMesh>();
 				blockText.text = letters[i].ToString();
@@ -158,7 +158,7 @@ public class Birthday2Archery : MonoBehaviour {
 	IEnumerator Shoot(){
 		// Clearing isShooting stops this loop only on its next pass, after the current wait.
 		while(isShooting){
-			GameObject arrow = Instantiate(arrowPrefab, arrowSpwanPoint.position, arrowSpwanPoint.rotation) as GameObject;
+			GameObject arrow = Instantiate(arrowPrefab, arrowSpwanPoint.position, arrowSpwanPoint.rotation);
 			// Aiming at a far point along the camera's forward makes arrows fly where the player
 			// looks, whatever the spawn point's offset.
 			arrow.transform.LookAt(Camera.main.transform.position+10000*Camera.main.transform.forward);
@@ -171,7 +171,7 @@ public class Birthday2Archery : MonoBehaviour {
 	IEnumerator ReleaseBalloons(){
 		while(isShooting){
 			Vector3 spawnPoint = Vector3.Lerp(balloonSpwanPoint_1.position, balloonSpwanPoint_2.position, Random.value);
-			GameObject balloon = Instantiate(balloonPrefab, spawnPoint, Quaternion.Euler(0, 0, 0)) as GameObject;
+			GameObject balloon = Instantiate(balloonPrefab, spawnPoint, Quaternion.Euler(0, 0, 0));
 			balloon.GetComponent<Rigidbody>().velocity = 2*Vector3.up;
 			// Balloons only carry letters that are still hidden. The int Random.Range excludes its
 			// upper bound.
