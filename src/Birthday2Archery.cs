@@ -171,7 +171,7 @@ public class Birthday2Archery : MonoBehaviour {
 	IEnumerator ReleaseBalloons(){
 		while(isShooting){
 			Vector3 spawnPoint = Vector3.Lerp(balloonSpwanPoint_1.position, balloonSpwanPoint_2.position, Random.value);
-			GameObject balloon = Instantiate(balloonPrefab, spawnPoint, Quaternion.Euler(0, 0, 0));
+			GameObject balloon = Instantiate(balloonPrefab, spawnPoint, Quaternion.identity);
 			balloon.GetComponent<Rigidbody>().velocity = 2*Vector3.up;
 			// Balloons only carry letters that are still hidden. The int Random.Range excludes its
 			// upper bound.
