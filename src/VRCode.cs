@@ -97,11 +97,11 @@ public class VRCode : MonoBehaviour {
     {
         // Wipes all prefs and saved files. A failed delete is ignored and the form resets.
         PlayerPrefs.DeleteAll();
-        DirectoryInfo temp = new DirectoryInfo(Application.persistentDataPath);
+        DirectoryInfo dataFolder = new DirectoryInfo(Application.persistentDataPath);
 
         try
         {
-            temp.Delete(true);
+            dataFolder.Delete(true);
         }
         catch { }
 
